@@ -85,6 +85,19 @@ internal sealed class Game : IDisposable
         return director;
     }
 
+    /// <summary>A shrine buys without a bag, and a populated scene leaves the card's weight and cost as vanilla.</summary>
+    public void AssertShrinesWeightsAndCostsAreVanilla()
+    {
+        var shrine = NewShrine();
+        BuyUntilClosed(shrine);
+        Assert.Null(shrine.GetComponent<ShrineChanceBagMarket>());
+        var director = NewDirector();
+        director.interactableCredit = 0;
+        director.PopulateScene();
+        Assert.Equal(20, Card().directorCreditCost);
+        Assert.Equal(4f, director.GenerateInteractableCardSelection().GetChoice(0).weight);
+    }
+
     /// <summary>A run on the given stage, with one player seated in the drop pod at (10, 0, 5).</summary>
     public void StartStage(int stageClearCount)
     {

@@ -26,16 +26,9 @@ public class JobTests
         Plugin.WeightFactor.Value = 2f;
         Plugin.CouncilEnabled.Value = true;
         game.StartStage(0);
-        var director = game.NewDirector();
-        director.interactableCredit = 0;
-        director.PopulateScene();
+        game.AssertShrinesWeightsAndCostsAreVanilla();
         game.Seat.OnPassengerExit(game.Player.gameObject);
         Assert.Empty(NetworkServer.spawned);
-        Assert.Equal(20, Game.Card().directorCreditCost);
-        Assert.Equal(4f, director.GenerateInteractableCardSelection().GetChoice(0).weight);
-        var vanillaShrine = game.NewShrine();
-        Game.BuyUntilClosed(vanillaShrine);
-        Assert.Null(vanillaShrine.GetComponent<ShrineChanceBagMarket>());
     }
 
     [Fact]

@@ -76,13 +76,7 @@ public class RuleTests
         foreach (var off in new Action[] { () => NetworkServer.active = false, () => Plugin.Enabled.Value = false })
         {
             off();
-            var shrine = game.NewShrine();
-            Game.BuyUntilClosed(shrine);
-            Assert.Null(shrine.GetComponent<ShrineChanceBagMarket>());
-            var director = game.NewDirector();
-            director.PopulateScene();
-            Assert.Equal(20, Game.Card().directorCreditCost);
-            Assert.Equal(4f, director.GenerateInteractableCardSelection().GetChoice(0).weight);
+            game.AssertShrinesWeightsAndCostsAreVanilla();
             NetworkServer.active = true;
         }
     }
