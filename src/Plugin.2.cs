@@ -110,7 +110,14 @@ public sealed class Plugin : BaseUnityPlugin
             return weights;
 
         var manager = self.GetComponent<ShrineChanceSpawnCardManager>() ?? self.gameObject.AddComponent<ShrineChanceSpawnCardManager>();
-        manager.ApplyWeightFactor(weights, WeightFactor.Value);
+        try
+        {
+            manager.ApplyWeightFactor(weights, WeightFactor.Value);
+        }
+        catch (InvalidOperationException)
+        {
+            // A card pool without a Shrine of Chance keeps its weights, and the scene still populates.
+        }
 
         return weights;
     }
@@ -148,8 +155,10 @@ public sealed class Plugin : BaseUnityPlugin
         {
             return;
         }
+        // The original exit has already cleared the seat's body, so the passenger's own body stands in.
+        var body = self.currentPassengerBody ?? passenger.GetComponent<CharacterBody>();
         // The council only spawns when a player leaves the seat on the first stage.
-        if (!self.currentPassengerBody.isPlayerControlled || Run.instance.stageClearCount != 0)
+        if (body is null || !body.isPlayerControlled || Run.instance.stageClearCount != 0)
         {
             // We don't want to spawn shrines if we for some reason ejected a bot, or we are not on the first stage.
             return;

@@ -13,8 +13,16 @@ internal sealed class ShrineChanceSpawnCardManager : MonoBehaviour
 {
     private bool initialized;
     
-    private int originalCreditCost;
-    private InteractableSpawnCard spawnCard;
+    // The snowy and sandy variants stand in for the base card on some stages, so all three are handled.
+    private static readonly string[] SpawnCardPaths =
+    [
+        "RoR2/Base/ShrineChance/iscShrineChance.asset",
+        "RoR2/Base/ShrineChance/iscShrineChanceSnowy.asset",
+        "RoR2/Base/ShrineChance/iscShrineChanceSandy.asset"
+    ];
+    
+    private int[] originalCreditCosts;
+    private InteractableSpawnCard[] spawnCards;
     
     public bool Initialized => initialized;
     
@@ -36,7 +44,10 @@ internal sealed class ShrineChanceSpawnCardManager : MonoBehaviour
         }
         var factor = ModSettings.CreditsFactor.Constraint.Clamp(configuredFactor);
         // For example, a cost of 20 with a factor of 1.5 rounds to 30.
-        spawnCard.directorCreditCost = (int)MathF.Round(originalCreditCost * factor);
+        for (var i = 0; i < spawnCards.Length; i++)
+        {
+            spawnCards[i].directorCreditCost = (int)MathF.Round(originalCreditCosts[i] * factor);
+        }
     }
     
     public void ApplyWeightFactor(WeightedSelection<DirectorCard> directorWeights, float configuredFactor)
@@ -59,17 +70,20 @@ internal sealed class ShrineChanceSpawnCardManager : MonoBehaviour
         {
             Initialize();
         }
-        spawnCard.directorCreditCost = originalCreditCost;
+        for (var i = 0; i < spawnCards.Length; i++)
+        {
+            spawnCards[i].directorCreditCost = originalCreditCosts[i];
+        }
     }
 
     private void Initialize()
     {
-        var interactableSpawnCard = Addressables.LoadAssetAsync<InteractableSpawnCard>("RoR2/Base/ShrineChance/iscShrineChance.asset").WaitForCompletion()
-                                    ?? throw new InvalidOperationException("Failed to load Shrine of Chance InteractableSpawnCard.");
-        // The cost is recorded once at load so later factors always scale from it and don't pile
-        // up.
-        originalCreditCost = interactableSpawnCard.directorCreditCost;
-        spawnCard = interactableSpawnCard;
+        var interactableSpawnCards = Array.ConvertAll(SpawnCardPaths, path => Addressables.LoadAssetAsync<InteractableSpawnCard>(path).WaitForCompletion()
+                                    ?? throw new InvalidOperationException($"Failed to load Shrine of Chance InteractableSpawnCard {path}."));
+        // The costs are recorded once at load so later factors always scale from them and don't
+        // pile up.
+        originalCreditCosts = Array.ConvertAll(interactableSpawnCards, card => card.directorCreditCost);
+        spawnCards = interactableSpawnCards;
         initialized = true;
     }
     
@@ -78,8 +92,8 @@ internal sealed class ShrineChanceSpawnCardManager : MonoBehaviour
         for (var i = 0; i < directorWeights.Count; i++)
         {
             var choiceInfo = directorWeights.GetChoice(i);
-            // The card is matched by reference to the loaded asset.
-            if (choiceInfo.value.spawnCard == spawnCard)
+            // The card is matched by reference to any of the loaded assets.
+            if (Array.Exists(spawnCards, card => card == choiceInfo.value.spawnCard))
             {
                 choice = choiceInfo;
                 return i;
