@@ -113,12 +113,12 @@ namespace ShrineBag
         {
             // This is true while the index is above 0 and points at a failure. Index 0 is never
             // examined, so at least one outcome remains.
-            static bool IsOverTrailingReward(int index, bool[] outcomes)
+            static bool IsOverTrailingFailure(int index, bool[] outcomes)
                 => index > 0 && !outcomes[index];
             // Example: [F,T,F,F] steps 3→2→1, stops at T, and becomes [F,T]. Example: [F,F,F]
             // stops at 0 and becomes [F].
             int trimmedLen = outcomes.Length - 1;
-            while (IsOverTrailingReward(trimmedLen, outcomes)) trimmedLen--;
+            while (IsOverTrailingFailure(trimmedLen, outcomes)) trimmedLen--;
 
             bool[] result = new bool[trimmedLen + 1];
             for (int i = 0; i <= trimmedLen; i++) result[i] = outcomes[i];
