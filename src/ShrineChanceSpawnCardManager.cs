@@ -88,7 +88,7 @@ namespace ShrineBag
                 var candidateChoice = directorWeights.GetChoice(i);
                 // The match is by reference against the loaded assets. If nothing matches, the
                 // throw below reaches the caller.
-                if (spawnCardVariants.Any(sc => candidateChoice.value.spawnCard is var directorSpawnCard && directorSpawnCard == sc.SpawnCard))
+                if (spawnCardVariants.Any(sc => candidateChoice.value.spawnCard == sc.SpawnCard))
                 { //.value.spawnCard is the same as scene variants' .spawnCard, not the runtime Spawn Cards'
                     choice = candidateChoice;
                     return i;
