@@ -35,10 +35,10 @@ namespace ShrineBag
             ModSettings.BagGenModeKey bagGenMode = ModSettings.BagGenMode.Constraint.Clamp(configuredBagGenMode);
             int bagGenCount = ModSettings.BagGenCount.Constraint.Clamp(configuredBagGenCount);
 
-            const int mysticConstant = 397;//completely arbitrary but fun and good :)
+            const int rngSeedRandomSalt = 397;//completely arbitrary but fun and good :)
             // The tick count is mixed with the instance id so that shrines set up in the same tick
             // get different sequences.
-            rng = new(Environment.TickCount * mysticConstant ^ GetInstanceID());//add some entropy
+            rng = new(Environment.TickCount * rngSeedRandomSalt ^ GetInstanceID());//add some entropy
 
             usedBags = 0;
 
