@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ShrineBag.Tests;
 
-public class JobTests
+public class FeatureTests
 {
     [Fact]
     public void LoadingHooksTheShrinesAndUnloadingRemovesEveryHook()
